@@ -103,7 +103,7 @@ public static class Scenes
         Serialize(boids, "boidMaterial", new Material());
 
         var charger = new GameObject("Charger");
-        charger.transform.position = new Vector3(0, 0.5f, 8);
+        charger.transform.position = new Vector3(0, 0.5f, 4);
         charger.AddComponent<BoxCollider>().isTrigger = true;
         charger.AddComponent<Charger>().chargeTime = 2.0f;
 

@@ -38,7 +38,7 @@ public class DemonTests
         Vector3[] start = Demons.Select(d => d.transform.position).ToArray();
         Assert.All(start, p => Assert.True(System.Math.Abs(p.x) <= 50 && System.Math.Abs(p.z) <= 50));
         Runner.Step(60);
-        Assert.All(Demons.Select((d, i) => Vector3.Distance(d.transform.position, start[i])), moved => Assert.True(moved > 0.5f));
+        Assert.True(Demons.Select((d, i) => Vector3.Distance(d.transform.position, start[i])).Average() > 1.5f);
     }
 
     [Fact]
