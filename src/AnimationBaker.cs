@@ -85,7 +85,7 @@ public class AnimationBaker : MonoBehaviour
 
             animations.Apply();
 
-            System.IO.File.WriteAllBytes((Application.dataPath + "./MyAnimations.png"), bytes);
+            System.IO.File.WriteAllBytes((Application.dataPath + "/MyAnimations.png"), bytes);
         }
 
         // Set outside the if so baking runs once, on the first Update.
