@@ -38,7 +38,7 @@ public static class Scenes
     }
 
     /// <summary>Sets a serialized private field, as the engine does when it loads a scene.</summary>
-    public static void Serialize(object target, string field, object value)
+    static void Serialize(object target, string field, object value)
     {
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
     }
@@ -190,7 +190,7 @@ public static class Scenes
         }
     }
 
-    public static int Count(params System.Type[] types)
+    static int Count(params System.Type[] types)
     {
         if (World.DefaultGameObjectInjectionWorld == null) return 0;
         NativeArray<Entity> entities = World.DefaultGameObjectInjectionWorld.EntityManager.CreateEntityQuery(types).ToEntityArray(Allocator.Temp);

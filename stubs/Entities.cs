@@ -113,13 +113,11 @@ namespace Unity.Entities
     {
         static readonly List<World> all = new List<World>();
         public static World DefaultGameObjectInjectionWorld { get; set; }
-        public string Name { get; }
         public EntityManager EntityManager { get; } = new EntityManager();
         internal readonly List<ComponentSystem> systems = new List<ComponentSystem>();
 
         public World(string name)
         {
-            Name = name;
             all.Add(this);
         }
 
@@ -188,7 +186,7 @@ namespace Unity.Entities
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid, None, Temp, TempJob, Persistent }
+    public enum Allocator { Temp, Persistent }
 
     public struct NativeArray<T> : IDisposable where T : struct
     {

@@ -134,7 +134,6 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         internal bool started;
         internal override bool Alive => !destroyed && gameObject != null && !gameObject.destroyed;
         internal Component CloneComponent() => (Component)MemberwiseClone();
@@ -153,7 +152,6 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         public Transform root => parent == null ? this : parent.root;
-        public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform p)
@@ -203,55 +201,39 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            var co = new Coroutine { owner = this };
-            co.stack.Push(routine);
+            var co = new Coroutine { owner = this, routine = routine };
             PlayerLoop.coroutines.Add(co);
             co.Step();
             return co;
         }
     }
 
-    public class YieldInstruction { }
+    public sealed class WaitForEndOfFrame { }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
     /// <summary>A running coroutine: resumed by the player loop when what it waits for is over.</summary>
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
-        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal IEnumerator routine;
         internal bool done, atEndOfFrame;
         internal int resumeFrame;
         internal float resumeTime;
-        internal Coroutine waitingFor;
 
-        internal bool Ready => !atEndOfFrame && Time.frameCount >= resumeFrame && Time.time >= resumeTime && (waitingFor == null || waitingFor.done);
+        internal bool Ready => !atEndOfFrame && Time.frameCount >= resumeFrame && Time.time >= resumeTime;
 
+        /// <summary>Runs to the next yield: null waits a frame, WaitForSeconds its time, WaitForEndOfFrame the frame's end.</summary>
         internal void Step()
         {
-            atEndOfFrame = false;
-            waitingFor = null;
-            while (stack.Count > 0)
-            {
-                IEnumerator top = stack.Peek();
-                if (!top.MoveNext()) { stack.Pop(); continue; }
-                switch (top.Current)
-                {
-                    case IEnumerator nested: stack.Push(nested); continue;
-                    case WaitForSeconds w: resumeTime = Time.time + w.seconds; break;
-                    case WaitForEndOfFrame _: atEndOfFrame = true; break;
-                    case Coroutine c: waitingFor = c; break;
-                }
-                resumeFrame = Time.frameCount + 1;
-                return;
-            }
-            done = true;
+            done = !routine.MoveNext();
+            atEndOfFrame = routine.Current is WaitForEndOfFrame;
+            if (routine.Current is WaitForSeconds wait) resumeTime = Time.time + wait.seconds;
+            resumeFrame = Time.frameCount + 1;
         }
     }
 }

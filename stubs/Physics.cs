@@ -39,7 +39,6 @@ namespace UnityEngine
                 {
                     best = t0;
                     hitInfo.point = start + (end - start) * t0;
-                    hitInfo.collider = c;
                 }
             }
             return best <= 1;
@@ -49,7 +48,7 @@ namespace UnityEngine
         {
             foreach (Rigidbody rb in live.OfType<Rigidbody>())
             {
-                if (rb.useGravity) rb.velocity += gravity * Time.deltaTime;
+                rb.velocity += gravity * Time.deltaTime;
                 rb.transform.position += rb.velocity * Time.deltaTime;
             }
             Collider[] colliders = live.OfType<Collider>().ToArray();
@@ -85,7 +84,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public Collider collider;
     }
 
     public class Collision
@@ -108,20 +106,19 @@ namespace UnityEngine
     public abstract class Collider : Component
     {
         public bool isTrigger;
-        public Vector3 center;
         public abstract Bounds bounds { get; }
     }
 
     public class BoxCollider : Collider
     {
         public Vector3 size = Vector3.one;
-        public override Bounds bounds => new Bounds(transform.position + center, Vector3.Scale(size, transform.localScale));
+        public override Bounds bounds => new Bounds(transform.position, Vector3.Scale(size, transform.localScale));
     }
 
     public class SphereCollider : Collider
     {
         public float radius = 0.5f;
-        public override Bounds bounds => new Bounds(transform.position + center, Vector3.one * radius * 2);
+        public override Bounds bounds => new Bounds(transform.position, Vector3.one * radius * 2);
     }
 
     public class CharacterController : Collider
@@ -130,7 +127,7 @@ namespace UnityEngine
         public float height = 2.0f;
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
-        public override Bounds bounds => new Bounds(transform.position + center, new Vector3(radius * 2, height, radius * 2));
+        public override Bounds bounds => new Bounds(transform.position, new Vector3(radius * 2, height, radius * 2));
 
         /// <summary>Moves the transform; the ground plane y = 0 stops it.</summary>
         public void Move(Vector3 motion)
@@ -146,6 +143,5 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public bool useGravity = true;
     }
 }

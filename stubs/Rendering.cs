@@ -50,15 +50,14 @@ namespace UnityEngine
 
     public enum TextureFormat { RGBA32 = 4, RGBAHalf = 17 }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Point, Bilinear }
 
-    public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum WrapMode { Default = 0, Loop = 2 }
 
     public class Texture2D : Object
     {
         public int width { get; }
         public int height { get; }
-        public TextureFormat format { get; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         readonly Color[] pixels;
         byte[] rawData;
@@ -67,7 +66,6 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
             pixels = Enumerable.Repeat(new Color(0, 0, 0, 0), width * height).ToArray();
         }
 
@@ -107,7 +105,7 @@ namespace UnityEngine
 
     public class MaterialPropertyBlock { }
 
-    public enum LightType { Spot, Directional, Point }
+    public enum LightType { Spot, Point }
 
     public class Light : Component
     {
