@@ -19,7 +19,7 @@ public static class Program
             return 2;
         }
         Scenes.Start(scene);
-        Runner.Run(Console.In, Console.Out, scene);
+        Runner.Run(Console.In);
         return 0;
     }
 }
@@ -50,7 +50,7 @@ public static class Runner
         return !UnityEngine.PlayerLoop.quit;
     }
 
-    public static void Run(TextReader input, TextWriter output, string scene)
+    public static void Run(TextReader input)
     {
         var steps = new List<string[]>();
         for (string line; (line = input.ReadLine()) != null;)
@@ -61,6 +61,6 @@ public static class Runner
         if (steps.Count == 0) steps.Add(new[] { "600" });
         foreach (string[] step in steps)
             if (!Step(int.Parse(step[0]), step.Skip(1).ToArray())) break;
-        if (frame % 60 != 0 || UnityEngine.PlayerLoop.quit) output.WriteLine(Scenes.Status());
+        if (frame % 60 != 0 || UnityEngine.PlayerLoop.quit) Console.WriteLine(Scenes.Status());
     }
 }
