@@ -23,9 +23,9 @@ namespace Unity.Entities
 
     public struct Entity : IEquatable<Entity>
     {
-        public int Index, Version;
-        public bool Equals(Entity other) => Index == other.Index && Version == other.Version;
-        public override string ToString() => $"Entity({Index}:{Version})";
+        public int Index;
+        public bool Equals(Entity other) => Index == other.Index;
+        public override string ToString() => $"Entity({Index})";
     }
 
     public struct EntityArchetype
@@ -38,7 +38,7 @@ namespace Unity.Entities
         readonly List<T> items;
         internal DynamicBuffer(List<T> items) { this.items = items; }
         public int Length => items.Count;
-        public T this[int index] { get => items[index]; set => items[index] = value; }
+        public T this[int index] => items[index];
         public int Add(T item) { items.Add(item); return items.Count - 1; }
         public void Clear() { items.Clear(); }
     }
@@ -58,7 +58,7 @@ namespace Unity.Entities
 
         public Entity CreateEntity(params Type[] types)
         {
-            var entity = new Entity { Index = nextIndex++, Version = 1 };
+            var entity = new Entity { Index = nextIndex++ };
             entities[entity.Index] = types.ToDictionary(t => t, Activator.CreateInstance);
             return entity;
         }
@@ -103,7 +103,7 @@ namespace Unity.Entities
         internal EntityQuery(EntityManager manager, Type[] types) { this.manager = manager; this.types = types; }
 
         public NativeArray<Entity> ToEntityArray(Allocator allocator) =>
-            new NativeArray<Entity>(manager.Matching(types).Select(e => new Entity { Index = e.Key, Version = 1 }).ToArray());
+            new NativeArray<Entity>(manager.Matching(types).Select(e => new Entity { Index = e.Key }).ToArray());
 
         public NativeArray<T> ToComponentDataArray<T>(Allocator allocator) where T : struct, IComponentData =>
             new NativeArray<T>(manager.Matching(types).Select(e => (T)e.Value[typeof(T)]).ToArray());
@@ -111,15 +111,11 @@ namespace Unity.Entities
 
     public class World
     {
-        static readonly List<World> all = new List<World>();
         public static World DefaultGameObjectInjectionWorld { get; set; }
         public EntityManager EntityManager { get; } = new EntityManager();
         internal readonly List<ComponentSystem> systems = new List<ComponentSystem>();
 
-        public World(string name)
-        {
-            all.Add(this);
-        }
+        public World(string name) { }
 
         public void Update()
         {
@@ -128,7 +124,6 @@ namespace Unity.Entities
 
         public static void DisposeAllWorlds()
         {
-            all.Clear();
             DefaultGameObjectInjectionWorld = null;
         }
     }
