@@ -24,7 +24,7 @@ public static class Program
     }
 }
 
-/// <summary>Runs an input script: one line per step, "FRAMES [TOKEN...]"; Name=value holds an axis, a bare token a button or key.</summary>
+/// <summary>Runs an input script: one line per step, "FRAMES [TOKEN...]"; Name=value holds an axis (_ for a space), a bare token a button or key.</summary>
 public static class Runner
 {
     public static int frame;
@@ -37,7 +37,7 @@ public static class Runner
         foreach (string token in tokens)
         {
             string[] pair = token.Split('=');
-            if (pair.Length == 2) axes[pair[0]] = float.Parse(pair[1], CultureInfo.InvariantCulture);
+            if (pair.Length == 2) axes[pair[0].Replace('_', ' ')] = float.Parse(pair[1], CultureInfo.InvariantCulture);
             else held.Add(token);
         }
         UnityEngine.Input.Hold(held, axes);

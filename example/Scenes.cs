@@ -207,7 +207,7 @@ public static class Scenes
         string camera = Camera.main == null ? "none" : Vector3.Distance(Camera.main.transform.position, player.transform.position + new Vector3(0, 3.5f, 0)).ToString("F2");
         Light torch = player.GetComponentInChildren<Light>();
         Text kills = manager.HUD.transform.GetChild(0).GetChild(0).GetComponent<Text>();
-        string line = $"player={player.transform.position} health={player.GetComponent<PlayerHealth>().health}" +
+        string line = $"player={player.transform.position} heading={player.transform.eulerAngles.y:F0} health={player.GetComponent<PlayerHealth>().health}" +
             $" bar={player.GetComponent<PlayerHealth>().healthBar.GetComponent<RectTransform>().sizeDelta.x:F0}" +
             $" energy={player.GetComponent<Energy>().GetEnergyTotal():F3} camera={camera} light={torch.intensity:F2}" +
             $" bullets={Count(typeof(BulletComponent))} boids={Count(typeof(BoidComponent))} hud=\"{kills.text}\"";

@@ -18,8 +18,6 @@ public class BoidSystem : GameSystem
     protected override void OnGameUpdate()
     {
         GameObject player = GameObject.Find("Player");
-        if (player == null)
-            return;
         Vector2 target = new Vector2(player.transform.position.x, player.transform.position.z);
 
         NativeArray<Entity> boids = EntityManager.CreateEntityQuery(typeof(BoidComponent), typeof(Translation), typeof(Rotation)).ToEntityArray(Allocator.Temp);

@@ -52,4 +52,19 @@ public class FlockTests
         Assert.True(boid.position.x < 50);
         Assert.True(boid.velocity.x < 0);
     }
+
+    [Fact]
+    public void Two_boids_closer_than_the_separation_distance_move_apart()
+    {
+        Play.Scene("flock");
+        Runner.Step(1);
+        foreach (Transform body in Bodies.Skip(2))
+            Object.Destroy(body.gameObject);
+        Runner.Step(1);
+        Boids[0].position = new Vector2(30, 30);
+        Boids[1].position = new Vector2(30.3f, 30);
+        Boids[0].velocity = Boids[1].velocity = Vector2.zero;
+        Runner.Step(5);
+        Assert.True(Vector2.Distance(Boids[0].position, Boids[1].position) > 0.6f);
+    }
 }

@@ -47,7 +47,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J1_the_player_walks_relative_to_the_camera_past_the_dead_zone_and_turns_with_the_second_stick()
+    public void J1_the_player_walks_relative_to_the_camera_past_the_dead_zone_and_turns_with_the_second_stick_or_the_mouse()
     {
         Start();
         Runner.Step(60, "Vertical=1");
@@ -56,6 +56,14 @@ public class GameTests
         Assert.Equal(0, Player.transform.position.x, 2);
         Runner.Step(120, "Horizontal2=1");
         Assert.True(Vector3.Dot(Player.transform.forward, new Vector3(1, 0, 0)) > 0.3f);
+        Runner.Step(120, "Mouse X=-1");
+        Assert.True(Player.transform.forward.x < 0);
+
+        Runner.Step(30, "E");
+        Vector3 from = Player.transform.position;
+        Runner.Step(120, "Vertical=1");
+        Vector3 moved = Player.transform.position - from;
+        Assert.Equal(Camera.main.transform.eulerAngles.y, System.MathF.Atan2(moved.x, moved.z) * Mathf.Rad2Deg, 0);
     }
 
     [Fact]
@@ -169,7 +177,8 @@ public class GameTests
         Runner.Step(1, "Fire1");
         Runner.Step(20);
         Assert.False(Entities.Exists(boid));
-        Runner.Step(60);
+        Runner.Step(120);
+        Assert.Empty(All(typeof(BulletComponent)));
         Assert.Equal(1, GameManager.gameState[0].Kills);
         Assert.Equal("KILLS: 1", GameManager.instance.HUD.transform.GetChild(0).GetChild(0).GetComponent<Text>().text);
     }
@@ -252,6 +261,10 @@ public class GameTests
         Assert.True(GameManager.instance.isGameOver);
         Assert.True(GameManager.instance.gameOverPanel.activeSelf);
         Assert.Equal("You killed 1 zombies!!", GameManager.instance.gameOverPanel.transform.GetChild(1).GetComponent<Text>().text);
+        Entity bullet = All(typeof(BulletComponent)).Last();
+        Vector3 bulletAt = At(bullet);
+        Runner.Step(30);
+        Assert.Equal(bulletAt, At(bullet));
 
         Runner.Step(1, "Fire1");
         Runner.Step(2);
