@@ -45,6 +45,8 @@ public class AnimationBaker : MonoBehaviour
                 // the name of the animation and normalized frame
                 animator.Play("Run", 0, (1f/24) * f);
                 animator.speed = 0;
+                // Evaluates the pose now; Play alone waits for the next animator update.
+                animator.Update(0);
 
                 for (int i = 0; i < bones.Length * 4; i++)
                 {
@@ -56,8 +58,7 @@ public class AnimationBaker : MonoBehaviour
                     // a bone.
                     xformed = bones[(int)Mathf.Round(i / 4)].transform.localToWorldMatrix;
                     Vector3 position = bones[(int)Mathf.Round(i / 4)].transform.position;
-                    if ((int)Mathf.Round(i / 4) > 0)
-                        xformed *= bindPoses[(int)Mathf.Round(i / 4)];
+                    xformed *= bindPoses[(int)Mathf.Round(i / 4)];
 
                     if (i % 4 == 0)
                     {

@@ -94,9 +94,11 @@ public class Boid : MonoBehaviour
         // displacement.
         velocity = Limit(velocity, maxForce * Time.deltaTime);
 
-        // Gravity accumulates only while airborne and is never reset in the shown code.
+        // Gravity accumulates only while airborne and resets on the ground.
         if (!controller.isGrounded)
             gravity += Physics.gravity.y * Time.deltaTime;
+        else
+            gravity = 0;
 
         velocity.y += gravity;
         controller.Move(velocity);
@@ -211,14 +213,15 @@ public class Boid : MonoBehaviour
         float desiredAlignment = 2.0f;
         Vector3 sum = Vector3.zero;
         int count = 0;
-        for (count = 0; count < Boids.Count; count++)
+        for (int i = 0; i < Boids.Count; i++)
         {
-            float distance = Vector3.Distance(transform.position, Boids[count].transform.position);
+            float distance = Vector3.Distance(transform.position, Boids[i].transform.position);
 
             //If clone is nearby or zero, Evens an issue when the distance is = 0 it means that it's in the exact same spot
             if ((distance > 0) && (distance < desiredAlignment))
             {
-                sum += Boids[count].velocity;
+                sum += Boids[i].velocity;
+                ++count;
             }
         }
 

@@ -247,15 +247,14 @@ public class BoidsController : MonoBehaviour
         float desiredSeparation = 1.0f;
         Vector2 sum = Vector2.zero;
         int count = 0;
-        // The loop counter doubles as the neighbour count, so count and the index move together.
-        for (count = 0; count < Boids.Count; count++)
+        for (int i = 0; i < Boids.Count; i++)
         {
-            float distance = Vector2.Distance(Boids[index].position, Boids[count].position);
+            float distance = Vector2.Distance(Boids[index].position, Boids[i].position);
 
             //If clone is nearby or zero, Evens an issue when the distance is = 0 it means that it's in the exact same spot
             if ((distance > 0.125f) && (distance < desiredSeparation))
             {
-                Vector2 diff = Boids[index].position - Boids[count].position;
+                Vector2 diff = Boids[index].position - Boids[i].position;
                 diff /= distance;
                 sum += diff;
                 ++count;
@@ -309,14 +308,14 @@ public class BoidsController : MonoBehaviour
         float desiredAlignment = 4.0f;
         Vector2 sum = Vector2.zero;
         int count = 0;
-        for (count = 0; count < Boids.Count; count++)
+        for (int i = 0; i < Boids.Count; i++)
         {
-            float distance = Vector2.Distance(Boids[index].position, Boids[count].position);
+            float distance = Vector2.Distance(Boids[index].position, Boids[i].position);
 
             //If clone is nearby or zero, Evens an issue when the distance is = 0 it means that it's in the exact same spot
             if ((distance > 0) && (distance < desiredAlignment))
             {
-                sum += Boids[count].velocity;
+                sum += Boids[i].velocity;
                 ++count;
             }
         }

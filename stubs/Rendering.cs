@@ -140,6 +140,7 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController;
         public void Play(string stateName) { }
         public void Play(string stateName, int layer, float normalizedTime) { }
+        public void Update(float deltaTime) { }
         public void SetFloat(string name, float value, float dampTime, float deltaTime) { }
         public void SetBool(string name, bool value) { }
     }

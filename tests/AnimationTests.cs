@@ -20,17 +20,16 @@ public class AnimationTests
         byte[] png = File.ReadAllBytes(path);
         Assert.Equal(new byte[] { 0, 0, 1, 0, 0, 0, 1, 0 }, png.Skip(16).Take(8));
         Texture2D texture = Scenes.Read<Texture2D>(GameObject.Find("Man_Rigged").GetComponent<AnimationBaker>(), "animations");
-        Matrix4x4 bone1 = skin.bones[1].localToWorldMatrix * skin.sharedMesh.bindposes[1];
-        for (int row = 0; row < 4; row++)
-            for (int column = 0; column < 4; column++)
-            {
-                Vector4 axis = bone1.GetColumn(column);
-                float scale = column == 3 ? 0.25f : 0.5f;
-                Color pixel = texture.GetPixel(4 + column, row);
-                Assert.Equal(new Vector4(axis.x * scale + scale, axis.y * scale + scale, axis.z * scale + scale, axis.w * scale + scale).ToString(),
-                    new Vector4(pixel.r, pixel.g, pixel.b, pixel.a).ToString());
-            }
-        Assert.Equal(0.375f, texture.GetPixel(3, 0).g, 3);
+        for (int bone = 0; bone < 2; bone++)
+            for (int row = 0; row < 4; row++)
+                for (int column = 0; column < 4; column++)
+                {
+                    Vector4 axis = (skin.bones[bone].localToWorldMatrix * skin.sharedMesh.bindposes[bone]).GetColumn(column);
+                    float scale = column == 3 ? 0.25f : 0.5f;
+                    Color pixel = texture.GetPixel(4 * bone + column, row);
+                    Assert.Equal(new Vector4(axis.x * scale + scale, axis.y * scale + scale, axis.z * scale + scale, axis.w * scale + scale).ToString(),
+                        new Vector4(pixel.r, pixel.g, pixel.b, pixel.a).ToString());
+                }
         Assert.Equal(0, texture.GetPixel(12, 0).a);
     }
 

@@ -44,7 +44,7 @@ namespace SkinnedInstancing {
 
             // The reads below must follow the file layout in order: animation info, extra bone
             // info, then textures.
-            var fs = File.Open(Application.dataPath + "/AnimationTexture/" + prefab.name + ".bytes", FileMode.Open);
+            using var fs = File.Open(Application.dataPath + "/AnimationTexture/" + prefab.name + ".bytes", FileMode.Open);
             var instanceAnimationInfo = new InstanceAnimationInfo();
             var reader = new BinaryReader(fs);
             instanceAnimationInfo.listAniInfo = ReadAnimationInfo(reader);
