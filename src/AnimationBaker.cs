@@ -53,12 +53,10 @@ public class AnimationBaker : MonoBehaviour
                     Color valueToStore = Color.black;
 
                     // Decides which value to store in which pixel component
-                    Matrix4x4 xformed = Matrix4x4.identity;
-                    // Integer division already gives the bone index; four consecutive pixels share
+                    // Integer division gives the bone index; four consecutive pixels share
                     // a bone.
-                    xformed = bones[(int)Mathf.Round(i / 4)].transform.localToWorldMatrix;
-                    Vector3 position = bones[(int)Mathf.Round(i / 4)].transform.position;
-                    xformed *= bindPoses[(int)Mathf.Round(i / 4)];
+                    Matrix4x4 xformed = bones[i / 4].transform.localToWorldMatrix;
+                    xformed *= bindPoses[i / 4];
 
                     if (i % 4 == 0)
                     {

@@ -29,10 +29,10 @@ namespace SkinnedInstancing {
                 var meshuv = new Vector4(uv0, uv1, uv2, uv3);
                 meshUVs.Add(meshuv);
 
-                var x = (float)mesh.boneWeights[i].weight0;
-                var y = (float)mesh.boneWeights[i].weight1;
-                var z = (float)mesh.boneWeights[i].weight2;
-                var w = (float)mesh.boneWeights[i].weight3;
+                var x = mesh.boneWeights[i].weight0;
+                var y = mesh.boneWeights[i].weight1;
+                var z = mesh.boneWeights[i].weight2;
+                var w = mesh.boneWeights[i].weight3;
 
                 meshCol[i] = new Color(x, y, z, w);
             }
@@ -87,8 +87,7 @@ namespace SkinnedInstancing {
                 int width = reader.ReadInt32();
                 int height = reader.ReadInt32();
                 int dataSize = reader.ReadInt32();
-                var data = new byte[dataSize];
-                data = reader.ReadBytes(dataSize);
+                var data = reader.ReadBytes(dataSize);
 
                 var texture = new Texture2D(width, height, format, false);
                 texture.LoadRawTextureData(data);
