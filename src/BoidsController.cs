@@ -33,7 +33,7 @@ public class BoidsController : MonoBehaviour
             Vector2 pos = new Vector2(Random.Range(-50, 50), Random.Range(-50, 50));
             Vector2 vel = new Vector2(Random.Range(-4, 4), Random.Range(-4, 4));
             GameObject birb = Instantiate(boid, new Vector3(pos.x, 0, pos.y), Quaternion.identity);
-            birb.gameObject.name = "Man_Rigged";
+            birb.name = "Man_Rigged";
             BoidColliders.Add(birb.transform);
             Boids.Add(new BoidEntity(pos, vel));
         }
@@ -115,9 +115,9 @@ public class BoidsController : MonoBehaviour
                 // Copies the simulated 2D position into the world, always at height 0.
                 BoidColliders[i].position = new Vector3(Boids[i].position.x, 0, Boids[i].position.y);
                 if (Vector2.Distance(playerPos, Boids[i].position) < 5.0f)
-                    BoidColliders[i].localRotation = RotateToMovement(playerPos - Boids[i].position, BoidColliders[i].transform);
+                    BoidColliders[i].localRotation = RotateToMovement(playerPos - Boids[i].position, BoidColliders[i]);
                 else
-                    BoidColliders[i].localRotation = RotateToMovement(Boids[i].velocity, BoidColliders[i].transform);
+                    BoidColliders[i].localRotation = RotateToMovement(Boids[i].velocity, BoidColliders[i]);
             }
 
         }
@@ -329,13 +329,13 @@ public class BoidsController : MonoBehaviour
             return steer;
         }
         else
-            return Vector3.zero;
+            return Vector2.zero;
     }
 
     /* Arrive: Approach target and slow down when the target is close. */
     private float Arrive(Vector2 t, int index)
     {
-        float distance = Vector2.Distance(new Vector2(Boids[index].position.x, Boids[index].position.y), new Vector2(t.x, t.y));
+        float distance = Vector2.Distance(Boids[index].position, t);
         // Maps distance 1 to 10 onto -0.5 to 0.75; at 1 unit the factor is -0.5, turning the seek
         // force into a push away.
         float speed = Mathf.Clamp(map(distance, 1.0f, 10.0f, -0.5f, 0.75f), -0.5f, 1.75f);
@@ -345,7 +345,7 @@ public class BoidsController : MonoBehaviour
     /* Rotate to the desired rotation */
     Quaternion RotateToMovement(Vector2 look, Transform trans)
     {
-        if (new Vector2(look.x, look.y) != Vector2.zero)
+        if (look != Vector2.zero)
             return Quaternion.Slerp(trans.localRotation, Quaternion.LookRotation(new Vector3(look.x, 0.0f, look.y)), turnSpeed * Time.deltaTime);
         else
             return trans.localRotation;

@@ -52,7 +52,7 @@ public class GameManager : MonoBehaviour
     private void Start()
     {
         // Relies on the HUD hierarchy: first child of the first child holds the kills Text.
-        killsText = HUD.transform.GetChild(0).transform.GetChild(0).GetComponent<Text>();
+        killsText = HUD.transform.GetChild(0).GetChild(0).GetComponent<Text>();
 
         entityManager = World.DefaultGameObjectInjectionWorld.EntityManager;
 

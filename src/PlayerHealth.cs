@@ -40,8 +40,7 @@ public class PlayerHealth : MonoBehaviour
 
         for (int i = 0; i < damageComponent.Length; i++)
         {
-            DamagePlayerComponent temp = damageComponent[i];
-            health -= temp.Value;
+            health -= damageComponent[i].Value;
             // Swapping the damage tag for a two-unit cooldown makes each hit apply once.
             entityManager.RemoveComponent<DamagePlayerComponent>(entities[i]);
             entityManager.AddComponent<DamagePlayerCooldown>(entities[i]);
